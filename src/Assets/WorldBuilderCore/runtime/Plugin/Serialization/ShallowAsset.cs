@@ -1,0 +1,12 @@
+using WorldBuilder.AssetManagment;
+
+namespace WorldBuilder.Plugins.Serialization
+{
+    public class ShallowAsset
+    {
+        public string Guid;
+        public string AssetFilename;
+        public AssetTypes AssetType;
+        public System.Object Object;
+    }
+}

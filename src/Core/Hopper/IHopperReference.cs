@@ -1,0 +1,7 @@
+namespace WorldBuilder.Hopper
+{
+    public interface IHopperReference
+    {
+        void ChangeLocation(string VrmlFilePath);
+    }
+}

@@ -1,0 +1,7 @@
+namespace WorldBuilder.Core
+{
+    public interface ILocation 
+    { 
+        string LogicPath { get; }
+    }
+}
