@@ -22,6 +22,14 @@ namespace WorldBuilder.AssetManagment
         public Plugins.IAssetsProvider Provider { get { return m_Provider; } }
         public AssetMetaData MetaData { get { return m_MetaData; } }
         public string LocalAssetPath { get { return m_LocalAssetPath; } }
+
+        public Asset(Plugins.IAssetsProvider provider, AssetMetaData metaData, string localAssetPath, LoadAssetProcessBase loadProcess)
+        {
+            m_Provider = provider;
+            m_MetaData = metaData;
+            m_LocalAssetPath = localAssetPath;
+            m_LoadProcess = loadProcess;
+        }
         
         public object GetObject()
         {

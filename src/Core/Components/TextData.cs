@@ -37,12 +37,12 @@ namespace WorldBuilder.Core.Components
 
             if (string.IsNullOrEmpty(text))
             {
-                text = m_TextLibrary["english"][index];
+                text = m_TextLibrary[key][m_Languages.Find(language => language.Key == "english")?.Index ?? 0];
             }
 
             if (string.IsNullOrEmpty(text))  
             {
-                text = m_TextLibrary["key"][index];
+                text = m_TextLibrary[key][m_Languages.Find(language => language.Key == "key").Index];
             }
 
             if (string.IsNullOrEmpty(text))

@@ -36,6 +36,7 @@ namespace WorldBuilder.Core.Components
         }
         public void SetData(Guid guid, float height, float width, bool isDoubleSided, ScreenTypes screenTypes, bool hasShadows)
         {
+            SetData(height, width, isDoubleSided, screenTypes, hasShadows);
             m_AssetGuid = guid;
             ChangeImageCollectionAsset(m_AssetGuid, 0);
         }

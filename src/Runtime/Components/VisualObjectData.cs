@@ -4,7 +4,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.XR.Interaction.Toolkit;
-using WorldBuilder.Core.Assets;
 
 namespace WorldBuilder.Core.Components
 {

@@ -296,6 +296,53 @@ namespace WorldBuilder.Core.Components
             return visual;
         }
 
+        // The hologram of the field's asset: its loaded model, under the field at the field's centre
+        private GameObject SpawnAsset()
+        {
+            if (string.IsNullOrEmpty(m_AssetGuid))
+            {
+                return null;
+            }
+
+            var asset = GetObjectFromAssetGuid<GameObject>(m_AssetGuid);
+            if (asset == null)
+            {
+                return null;
+            }
+
+            var visual = UnityEngine.Object.Instantiate(asset);
+            visual.name = "TriggerZoneVisual_" + asset.name;
+            visual.SetActive(true);
+
+            foreach (var collider in visual.GetComponentsInChildren<Collider>())
+            {
+                if (collider is MeshCollider meshCollider)
+                {
+                    meshCollider.convex = true;
+                }
+                collider.isTrigger = true;
+            }
+
+            foreach (var visualRenderer in visual.GetComponentsInChildren<Renderer>())
+            {
+                if (HasRenderer)
+                {
+                    visualRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+                }
+                else
+                {
+                    Destroy(visualRenderer);
+                }
+            }
+
+            var center = gameObject.GetComponent<TransformData>().Center;
+            visual.transform.SetParent(transform);
+            visual.transform.position = center;
+            visual.transform.rotation = transform.rotation;
+
+            return visual;
+        }
+
         private void RecreateVisual()
         {
             if (m_Visual != null)

@@ -152,19 +152,19 @@ namespace WorldBuilder.Signals {
                 switch (signal.SignalType) {
                     case SignalTypes.Boolean:
                         BoolSignal boolSignal = ((BoolSignal)signal);
-                        boolSignal.OnValueChanged -= IncomingBoolActions;
-                        boolSignal.OnValueChanged += IncomingBoolActions;
+                        boolSignal.OnValueChanged -= RaiseIncomingBoolActions;
+                        boolSignal.OnValueChanged += RaiseIncomingBoolActions;
                         Debug.Log("added incoming signals to on value changed");
                         break;
                     case SignalTypes.Int:
                         IntSignal intSignal = ((IntSignal)signal);
-                        intSignal.OnValueChanged -= IncomingIntActions;
-                        intSignal.OnValueChanged += IncomingIntActions;
+                        intSignal.OnValueChanged -= RaiseIncomingIntActions;
+                        intSignal.OnValueChanged += RaiseIncomingIntActions;
                         break;
                     case SignalTypes.Float:
                         FloatSignal floatSignal = ((FloatSignal)signal);
-                        floatSignal.OnValueChanged -= IncomingFloatActions;
-                        floatSignal.OnValueChanged += IncomingFloatActions;
+                        floatSignal.OnValueChanged -= RaiseIncomingFloatActions;
+                        floatSignal.OnValueChanged += RaiseIncomingFloatActions;
                         break;
                     case SignalTypes.String:
                         StringSignal stringSignal = ((StringSignal)signal);
@@ -179,6 +179,11 @@ namespace WorldBuilder.Signals {
                 } 
             }
         }
+
+        // The signals call the actions registered when they change, also those registered after Setup
+        private void RaiseIncomingBoolActions(bool oldValue, bool newValue) => IncomingBoolActions?.Invoke(oldValue, newValue);
+        private void RaiseIncomingIntActions(int oldValue, int newValue) => IncomingIntActions?.Invoke(oldValue, newValue);
+        private void RaiseIncomingFloatActions(float oldValue, float newValue) => IncomingFloatActions?.Invoke(oldValue, newValue);
 
     }
 

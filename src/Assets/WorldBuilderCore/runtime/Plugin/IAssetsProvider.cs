@@ -1,0 +1,7 @@
+namespace WorldBuilder.Plugins
+{
+    // Implemented by the plugins that provide assets
+    public interface IAssetsProvider
+    {
+    }
+}

@@ -1,0 +1,4 @@
+using Xunit;
+
+// The stand-in's scene and the managers are static
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
