@@ -32,7 +32,10 @@ namespace WorldBuilder.Tests
             JsonConvert.PopulateObject(json, component);
             foreach (string guid in component.GetAssetReferences() ?? new System.Collections.Generic.List<string>())
             {
-                AssetDatabase.Instance.Search(Guid.Parse(guid))?.Load();
+                if (Guid.TryParse(guid, out Guid id))
+                {
+                    AssetDatabase.Instance.Search(id)?.Load();
+                }
             }
             component.AfterDeserialization();
             return component;
