@@ -22,7 +22,6 @@ namespace Daltavio.Processes
 
         public event Action<ProcessStatus> onFinished;
 
-        public string Name { get { return m_Name; } }
         public ProcessStatus Status { get { return m_Status; } }
 
         public Process(string name)
