@@ -342,15 +342,5 @@ namespace WorldBuilder.Core.Components
 
             return visual;
         }
-
-        private void RecreateVisual()
-        {
-            if (m_Visual != null)
-            {
-                Destroy(m_Visual);
-            }
-
-            m_Visual = CreateVisual();
-        }
     }
 }

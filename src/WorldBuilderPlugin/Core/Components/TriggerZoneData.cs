@@ -51,12 +51,7 @@ namespace WorldBuilder.Core.Components
             m_IsTriggeredSignalConnector.Setup();
             m_ObjectSignalConnector.Setup();
 
-            if (m_Visual != null)
-            {
-                Destroy(m_Visual);
-            }
-
-            m_Visual = CreateVisual();
+            RecreateVisual();
         }
 
         protected virtual void OnTriggerEnter(Collider other)
@@ -91,6 +86,16 @@ namespace WorldBuilder.Core.Components
             SetColor(visual);
 
             return visual;
+        }
+
+        protected void RecreateVisual()
+        {
+            if (m_Visual != null)
+            {
+                Destroy(m_Visual);
+            }
+
+            m_Visual = CreateVisual();
         }
 
         protected GameObject CreateCube()
