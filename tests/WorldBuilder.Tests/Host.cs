@@ -57,13 +57,16 @@ namespace WorldBuilder.Tests
             }));
         }
 
-        // An asset that a plugin hands in already made, added to the database and loaded
-        protected static Guid AddAsset(AssetTypes type, object loadedObject)
+        // An asset that a plugin hands in already made, added to the database and loaded unless told not to
+        protected static Guid AddAsset(AssetTypes type, object loadedObject, bool load = true)
         {
             AssetMetaData metaData = MetaData(type);
             Asset asset = new Asset(null, metaData, null, new HandedAssetProcess(metaData, loadedObject));
             AssetDatabase.Instance.Add(asset);
-            asset.Load();
+            if (load)
+            {
+                asset.Load();
+            }
             return metaData.Id;
         }
 

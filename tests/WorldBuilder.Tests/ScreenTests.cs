@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Video;
@@ -61,7 +62,9 @@ namespace WorldBuilder.Tests
         [Fact]
         public void ASavedScreenIsRebuiltFromItsValues()
         {
-            ScreenData screen = Load<ScreenData>(new GameObject("Screen"), "{\"Width\":2.0,\"Height\":1.0,\"ScreenType\":2,\"HasShadow\":false}");
+            ScreenData saved = Load<ScreenData>(new GameObject("Saved"), "{\"Width\":2.0,\"Height\":1.0,\"ScreenType\":2}");
+            saved.ChangeHasShadow(false);
+            ScreenData screen = Load<ScreenData>(new GameObject("Screen"), JsonConvert.SerializeObject(saved, AppSettings));
             screen.ChangeIsDoubleSided(true);
 
             Assert.Equal(ScreenTypes.FixedWidthAndFixedHeight, screen.ScreenType);

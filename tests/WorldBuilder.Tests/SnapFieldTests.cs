@@ -25,7 +25,7 @@ namespace WorldBuilder.Tests
             root.transform.position = new Vector3(5, 5, 5);
             GameObject mesh = GameObject.CreatePrimitive(PrimitiveType.Cube);
             mesh.transform.SetParent(root.transform);
-            mesh.transform.localPosition = new Vector3(0.5f, 0, 0);
+            mesh.transform.localPosition = new Vector3(0, 0.5f, 0);
             root.AddComponent<Rigidbody>().velocity = Vector3.one;
             root.AddComponent<TransformData>();
             new GameObject("Rig").AddComponent<XRInteractionManager>().SelectEnter(new Hand(), root.AddComponent<XRGrabInteractable>());
@@ -112,7 +112,7 @@ namespace WorldBuilder.Tests
         {
             GameObject model = GameObject.CreatePrimitive(PrimitiveType.Cube);
             model.name = "Vase";
-            Guid vase = AddAsset(AssetTypes.Model3d, model);
+            Guid vase = AddAsset(AssetTypes.Model3d, model, load: false);
             SnapFieldData assetField = Zone<SnapFieldData>("{\"SnapFieldType\":\"Asset\",\"AssetGuid\":\"" + vase + "\",\"ShowHologram\":false}");
             Collider other = Item("[]", out ObjectIdentifierData otherItem);
             otherItem.gameObject.AddComponent<VisualObjectData>().SetGuid(Guid.NewGuid());
@@ -131,8 +131,10 @@ namespace WorldBuilder.Tests
             Assert.Equal(0, objectField.transform.childCount);
             objectField.ChangeObjectGuid(otherItem.Guid);
             Assert.Equal("TriggerZoneVisual_Item", objectField.transform.GetChild(0).name);
+            AssertNear(new Vector3(2, 1, 0), objectField.transform.GetChild(0).GetChild(0).position);
             objectField.gameObject.SendMessage("OnTriggerEnter", other);
             Assert.True(Snapped(otherItem));
+            AssertNear(new Vector3(2, 1, 0), otherItem.GetComponent<TransformData>().Center);
         }
 
         [Fact]

@@ -149,6 +149,7 @@ namespace WorldBuilder.Core.Components
 
         public virtual void ChangeHasShadow(bool value)
         {
+            m_HasShadow = value;
             if (m_MeshRenderer == null)
             {
                 return;

@@ -92,6 +92,12 @@ namespace WorldBuilder.Core.Components
             m_ShowHologram = show;
         }
 
+        public override List<string> GetAssetReferences()
+        {
+            if (string.IsNullOrEmpty(m_AssetGuid)) return null;
+            return new List<string> { m_AssetGuid };
+        }
+
         protected override void OnTriggerEnter(Collider other)
         {
             if (!enabled)
@@ -286,8 +292,8 @@ namespace WorldBuilder.Core.Components
             }
 
             // Fix the "center-ness" that was destroyed above
-            visual.transform.SetParent(transform);
             var center = gameObject.GetComponent<TransformData>().Center;
+            visual.transform.SetParent(transform);
             var snappedObjectTransform = snappedObjectData.GetComponent<TransformData>();
             visual.transform.position = center;
             visual.transform.rotation = transform.rotation;
