@@ -47,11 +47,33 @@ namespace WorldBuilder.Tests
             Assert.Contains("\"GuidString\":\"" + guid + "\"", saved);
             Assert.Contains("\"ObjectName\":\"Table\"", saved);
 
-            ObjectIdentifierData copy = Load<ObjectIdentifierData>(Tree("Copy"), saved.Replace(guid, Guid.NewGuid().ToString()));
-            Assert.NotNull(copy.transform.GetChild(1).GetChild(0).GetComponent<ObjectIdentifierData>());
+            // The copy's inner child already has an identifier, which takes the saved guid
+            GameObject copy = Tree("Copy");
+            ObjectIdentifierData existing = copy.transform.GetChild(1).GetChild(0).gameObject.AddComponent<ObjectIdentifierData>();
+            Load<ObjectIdentifierData>(copy, saved.Replace(guid, Guid.NewGuid().ToString()));
+            Assert.Single(existing.GetComponentsInChildren<ObjectIdentifierData>());
+            Assert.Single(existing.GetComponentsInChildren<VisibilityData>());
+            Assert.Same(existing, ObjectManager.Instance.GetObjectIdentifierData(inner.GuidString));
 
             UnityEngine.Object.Destroy(table.gameObject);
             Assert.Null(ObjectManager.Instance.GetObjectIdentifierData(guid));
+        }
+
+        [Fact]
+        public void RemovedAndClearedPathsTakeTheirGuidsAlong()
+        {
+            ObjectIdentifierData table = Load<ObjectIdentifierData>(Tree("Table"), "{\"GuidString\":\"" + Guid.NewGuid() + "\"}");
+            string Reloaded() => Load<ObjectIdentifierData>(Tree("Copy"), JsonConvert.SerializeObject(table, AppSettings)).GetExposedChildrenObjectIdentifiers()[0].GuidString;
+            table.AddExposedChildPath(new List<int> { 0, 0 });
+            table.AddExposedChildPath(new List<int> { 0, 1, 0 });
+            string inner = table.GetExposedChildrenObjectIdentifiers()[1].GuidString;
+
+            table.RemoveExposedChildPath(table.ExposedChildPaths[0]);
+            Assert.Equal(inner, Reloaded());
+
+            table.ClearExposedChildPaths();
+            table.AddExposedChildPath(new List<int> { 0, 1 });
+            Assert.Equal(table.GetExposedChildrenObjectIdentifiers()[0].GuidString, Reloaded());
         }
 
         [Fact]
@@ -96,7 +118,11 @@ namespace WorldBuilder.Tests
         {
             ObjectIdentifierData table = Load<ObjectIdentifierData>(Tree("Table"), "{\"GuidString\":\"" + Guid.NewGuid() + "\"}");
             table.AddExposedChildPath(new List<int> { 0, 0 });
+            // The lamp's shade is made before the lamp, so the scene lists it first
+            GameObject shade = new GameObject("Shade");
             ObjectIdentifierData lamp = Load<ObjectIdentifierData>(new GameObject("Lamp"), "{\"GuidString\":\"" + Guid.NewGuid() + "\"}");
+            shade.transform.SetParent(lamp.transform);
+            lamp.AddExposedChildPath(new List<int> { 0, 0 });
             new GameObject("Hierarchy").AddComponent<ObjectIdentifierHierarchyGenerator>();
             string first = table.GetExposedChildrenObjectIdentifiers()[0].GuidString;
             TextWriter console = Console.Out;
@@ -111,7 +137,8 @@ namespace WorldBuilder.Tests
                 Console.SetOut(console);
             }
 
-            Assert.Equal(new[] { "Root", "--Table (GUID: " + table.GuidString + ")", "---- (GUID: " + first + ")", "--Lamp (GUID: " + lamp.GuidString + ")" },
+            Assert.Equal(new[] { "Root", "--Table (GUID: " + table.GuidString + ")", "---- (GUID: " + first + ")", "--Lamp (GUID: " + lamp.GuidString + ")",
+                "---- (GUID: " + shade.GetComponent<ObjectIdentifierData>().GuidString + ")" },
                 log.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
         }
 

@@ -85,12 +85,18 @@ namespace WorldBuilder.Core.Components
 
         public void RemoveExposedChildPath(List<int> path)
         {
+            int index = m_ExposedChildPaths.IndexOf(path);
+            if (index >= 0)
+            {
+                m_ExposedChildGuids.RemoveAt(index);
+            }
             m_ExposedChildPaths.Remove(path);
         }
 
         public void ClearExposedChildPaths()
         {
             m_ExposedChildPaths.Clear();
+            m_ExposedChildGuids.Clear();
         }
 
         public List<ObjectIdentifierData> GetExposedChildrenObjectIdentifiers()
@@ -131,9 +137,19 @@ namespace WorldBuilder.Core.Components
             var gameObject = GetChildByPath(path);
             if (gameObject != null)
             {
-                var identifier = gameObject.AddComponent<ObjectIdentifierData>();
-                gameObject.AddComponent<VisibilityData>();
-                gameObject.AddComponent<TransformData>();
+                var identifier = gameObject.GetComponent<ObjectIdentifierData>();
+                if (identifier == null)
+                {
+                    identifier = gameObject.AddComponent<ObjectIdentifierData>();
+                }
+                if (gameObject.GetComponent<VisibilityData>() == null)
+                {
+                    gameObject.AddComponent<VisibilityData>();
+                }
+                if (gameObject.GetComponent<TransformData>() == null)
+                {
+                    gameObject.AddComponent<TransformData>();
+                }
 
                 identifier.SetGuidAndParentAndRegister(m_Guid.ToString(), guid);
             }
@@ -141,6 +157,7 @@ namespace WorldBuilder.Core.Components
 
         public void SetGuidAndParentAndRegister(string parentGuid, string childGuid)
         {
+            ObjectManager.Instance?.DeregisterObject(this);
             m_ParentGuid = parentGuid;
             m_Guid = new Guid(childGuid);
             m_IsExposedChildren = true;

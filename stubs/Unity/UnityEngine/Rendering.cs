@@ -135,6 +135,9 @@ namespace UnityEngine
             get { return (Material[])m_Materials.Clone(); }
             set { m_Materials = (Material[])value.Clone(); }
         }
+
+        // The stand-in makes no instances of materials, so the shared ones are the same
+        public Material[] sharedMaterials => materials;
     }
 
     public class MeshRenderer : Renderer

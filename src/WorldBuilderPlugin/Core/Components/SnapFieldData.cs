@@ -90,6 +90,7 @@ namespace WorldBuilder.Core.Components
         public void ChangeShowHologram(bool show)
         {
             m_ShowHologram = show;
+            RecreateVisual();
         }
 
         public override List<string> GetAssetReferences()
@@ -286,7 +287,7 @@ namespace WorldBuilder.Core.Components
                     meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
                     var snappedMeshRenderer = meshFilter.GetComponent<Renderer>();
 
-                    var mats = new Material[snappedMeshRenderer.materials.Length];
+                    var mats = new Material[snappedMeshRenderer != null ? snappedMeshRenderer.sharedMaterials.Length : 0];
                     meshRenderer.materials = mats;
                 }
             }

@@ -92,6 +92,11 @@ namespace WorldBuilder.Core.Components
         {
             if (m_Visual != null)
             {
+                // The materials are the visual's own, made by SetColor
+                foreach (var visualRenderer in m_Visual.GetComponentsInChildren<Renderer>())
+                {
+                    Array.ForEach(visualRenderer.sharedMaterials, Destroy);
+                }
                 Destroy(m_Visual);
             }
 
@@ -131,7 +136,7 @@ namespace WorldBuilder.Core.Components
 
             foreach (var visualRenderer in visual.GetComponentsInChildren<Renderer>())
             {
-                var materials = visualRenderer.materials;
+                var materials = visualRenderer.sharedMaterials;
                 for (int i = 0; i < materials.Length; i++)
                 {
                     materials[i] = new Material(Shader.Find(SHADER_NAME));

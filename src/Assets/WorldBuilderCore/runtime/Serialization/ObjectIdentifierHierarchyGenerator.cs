@@ -48,6 +48,8 @@ namespace WorldBuilder.Core
 					if (nodeMap.TryGetValue(exposedChild, out var childNode))
 					{
 						node.AddChild(childNode);
+						// A child met before its parent was added to root
+						rootNode.Children.Remove(childNode);
 					}
 				}
 
