@@ -110,6 +110,17 @@ namespace WorldBuilder.Tests
             Assert.False(isPlaying.Value);
         }
 
+        [Fact]
+        public void AnAudioWithoutAnAssetStillTakesItsVolumeSignal()
+        {
+            FloatSignal volume = NewSignal<FloatSignal>();
+            AudioData audio = Load<AudioData>(new GameObject("Speaker"), "{\"VolumeSignalConnector\":" + Connector("Incoming", volume) + "}");
+
+            volume.ChangeValue(0.4f);
+
+            Assert.Equal(0.4f, audio.GetComponent<AudioSource>().volume);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]

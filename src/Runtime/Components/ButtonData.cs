@@ -388,6 +388,13 @@ namespace WorldBuilder.Core.Components
             if (m_BottomSpriteRenderer == null)
                 return;
 
+            // The old sprite and its texture were made here
+            if (m_BottomSpriteRenderer.sprite != null)
+            {
+                Destroy(m_BottomSpriteRenderer.sprite.texture);
+                Destroy(m_BottomSpriteRenderer.sprite);
+            }
+
             Texture2D texture = CreateTexture(color, 2, 2);
             float pixelsPerUnitWidth = texture.width / m_ButtonDimensions.x;
             float pixelsPerUnitHeight = texture.height / m_ButtonDimensions.y;

@@ -74,7 +74,10 @@ namespace WorldBuilder.Core.Components
 
         public override void AfterDeserialization()
         {
-           SetAsset(Guid.Parse(m_AssetGuid));
+           if (!string.IsNullOrEmpty(m_AssetGuid))
+           {
+               SetAsset(Guid.Parse(m_AssetGuid));
+           }
            
            m_IsPlayingSignalConnector.Setup();
            

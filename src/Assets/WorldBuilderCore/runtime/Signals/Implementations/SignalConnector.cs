@@ -168,13 +168,13 @@ namespace WorldBuilder.Signals {
                         break;
                     case SignalTypes.String:
                         StringSignal stringSignal = ((StringSignal)signal);
-                        stringSignal.OnValueChanged -= IncomingStringActions;
-                        stringSignal.OnValueChanged += IncomingStringActions;
+                        stringSignal.OnValueChanged -= RaiseIncomingStringActions;
+                        stringSignal.OnValueChanged += RaiseIncomingStringActions;
                         break;
                     case SignalTypes.Object:
                         ObjectSignal objectSignal = ((ObjectSignal)signal);
-                        objectSignal.OnValueChanged -= IncomingObjectActions;
-                        objectSignal.OnValueChanged += IncomingObjectActions;
+                        objectSignal.OnValueChanged -= RaiseIncomingObjectActions;
+                        objectSignal.OnValueChanged += RaiseIncomingObjectActions;
                         break;
                 } 
             }
@@ -184,6 +184,8 @@ namespace WorldBuilder.Signals {
         private void RaiseIncomingBoolActions(bool oldValue, bool newValue) => IncomingBoolActions?.Invoke(oldValue, newValue);
         private void RaiseIncomingIntActions(int oldValue, int newValue) => IncomingIntActions?.Invoke(oldValue, newValue);
         private void RaiseIncomingFloatActions(float oldValue, float newValue) => IncomingFloatActions?.Invoke(oldValue, newValue);
+        private void RaiseIncomingStringActions(string oldValue, string newValue) => IncomingStringActions?.Invoke(oldValue, newValue);
+        private void RaiseIncomingObjectActions(ObjectIdentifierData oldValue, ObjectIdentifierData newValue) => IncomingObjectActions?.Invoke(oldValue, newValue);
 
     }
 
