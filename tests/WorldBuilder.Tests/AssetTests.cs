@@ -261,6 +261,11 @@ namespace WorldBuilder.Tests
             Assert.Equal("Hello", GetText(textData, "greeting", "en-GB"));
             Assert.Equal("Bye", GetText(textData, "farewell", "de-DE"));
             Assert.Equal("only", GetText(textData, "only", "de-DE"));
+
+            // A notes column before the languages; the system language has no column
+            textData.AssignValue("key,Notes,English,German\ngreeting,informal,Hello,Hallo\n");
+            Assert.Equal("Hallo", GetText(textData, "greeting", "de-DE"));
+            Assert.Equal("Hello", GetText(textData, "greeting", "fr-FR"));
         }
 
         [Fact]

@@ -50,7 +50,7 @@ namespace WorldBuilder.AssetManagment
 
             if (Type == ThumbnailType.ImageFilePath || Type == ThumbnailType.VideoFilePath)
             {
-                return Encoding.ASCII.GetBytes((string)Data);
+                return Encoding.UTF8.GetBytes((string)Data);
             }
 
             if (Type == ThumbnailType.Texture)
@@ -77,7 +77,7 @@ namespace WorldBuilder.AssetManagment
             
             if (type == ThumbnailType.ImageFilePath || type == ThumbnailType.VideoFilePath)
             {
-                var filePath = Encoding.ASCII.GetString(thumbnailSerialized);
+                var filePath = Encoding.UTF8.GetString(thumbnailSerialized);
                 return new Thumbnail(type, filePath);
             }
 

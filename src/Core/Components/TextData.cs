@@ -37,12 +37,12 @@ namespace WorldBuilder.Core.Components
 
             if (string.IsNullOrEmpty(text))
             {
-                text = m_TextLibrary[key][m_Languages.Find(language => language.Key == "english")?.Index ?? 0];
+                text = m_TextLibrary[key][Math.Max(m_Languages.FindIndex(language => language.Key == "english"), 0)];
             }
 
             if (string.IsNullOrEmpty(text))  
             {
-                text = m_TextLibrary[key][m_Languages.Find(language => language.Key == "key").Index];
+                text = m_TextLibrary[key][m_Languages.FindIndex(language => language.Key == "key")];
             }
 
             if (string.IsNullOrEmpty(text))
@@ -70,42 +70,48 @@ namespace WorldBuilder.Core.Components
             string tempPath = Path.GetTempPath() + "tmptextfile.txt";
             File.WriteAllText(tempPath, value);
             
-            using (StreamReader reader = new StreamReader(tempPath))
+            try
             {
-                using (CsvReader csv = new CsvReader(reader, csvConfiguration))
+                using (StreamReader reader = new StreamReader(tempPath))
                 {
-                    int keyColumnIndex = GetLanguageIndex();
-                    
-                    while (csv.Read())
+                    using (CsvReader csv = new CsvReader(reader, csvConfiguration))
                     {
-                        if (shouldGetHeaders)
+                        int keyColumnIndex = 0;
+                    
+                        while (csv.Read())
                         {
-                            if (headersGot)
+                            if (shouldGetHeaders)
                             {
-                                GetEntries(csv, keyColumnIndex);       
+                                if (headersGot)
+                                {
+                                    GetEntries(csv, keyColumnIndex);       
+                                }
+                                else
+                                {
+                                    GetHeaders(csv, out shouldGetHeaders);
+                                    headersGot = true;
+                                    keyColumnIndex = m_Languages.Find(language => language.Key == "key")?.Index ?? 0;
+                                }
                             }
-                            else
-                            {
-                                GetHeaders(csv, out shouldGetHeaders);
-                                headersGot = true;
-                            }
-                        }
 
-                        // Treat document as a textfile without language rows
-                        if (!shouldGetHeaders)
-                        {
-                            m_TextLibrary.Add("key", new List<string>());
-                            m_TextLibrary["key"].Add(value);
-                            break;
+                            // Treat document as a textfile without language rows
+                            if (!shouldGetHeaders)
+                            {
+                                m_TextLibrary.Add("key", new List<string>());
+                                m_TextLibrary["key"].Add(value);
+                                break;
+                            }
                         }
+                        csv.Dispose();
                     }
-                    csv.Dispose();
+                    reader.Dispose();
+                    reader.Close();
                 }
-                reader.Dispose();
-                reader.Close();
             }
-
-            File.Delete(tempPath);
+            finally
+            {
+                File.Delete(tempPath);
+            }
         }
 
         private void GetHeaders(CsvReader csv, out bool isChart)
@@ -164,7 +170,7 @@ namespace WorldBuilder.Core.Components
         private void GetEntries(CsvReader csv, int keyIndex)
         {
             string key = csv.GetField<string>(keyIndex);
-            m_TextLibrary.Add(key, new List<string>());
+            m_TextLibrary[key] = new List<string>();
 
             foreach (Language language in m_Languages)
             {
@@ -190,12 +196,12 @@ namespace WorldBuilder.Core.Components
             {
                 if (language.Key == systemLanguage.ToString().ToLower())
                 {
-                    return language.Index;
+                    return m_Languages.IndexOf(language);
                 }
             }
             
-            // System language was not found. Use default language instead
-            return 0;
+            // System language was not found. Use default language instead: English, else the first known column
+            return Math.Max(m_Languages.FindIndex(language => language.Key == "english"), 0);
         }
 
         private class Language
