@@ -212,6 +212,15 @@ namespace WorldBuilder.Tests
         }
 
         [Fact]
+        public void AClipScreenWhoseAssetIsGoneStillLoads()
+        {
+            VideoScreenData screen = NewVideoScreen();
+            Load(screen, "{\"AssetGuid\":\"" + Guid.NewGuid() + "\",\"VideoScreenType\":1,\"IsLooping\":true}");
+
+            Assert.Equal((null, true), (screen.VideoUrl, screen.GetComponent<VideoPlayer>().isLooping));
+        }
+
+        [Fact]
         public void AUrlScreenPlaysItsUrlAndKeepsItsSize()
         {
             VideoScreenData screen = NewVideoScreen();

@@ -99,7 +99,7 @@ namespace WorldBuilder.Core.Components
                 m_VideoPlayer.clip = null;
                 m_VideoPlayer.url = obj as string;
                 m_VideoPlayer.source = VideoSource.Url;
-                m_VideoUrl = new Uri(obj as string).ToString();
+                m_VideoUrl = Uri.TryCreate(obj as string, UriKind.Absolute, out Uri uri) ? uri.ToString() : obj as string;
             }
 
             m_VideoPlayer.isLooping = m_IsLooping;
@@ -135,7 +135,7 @@ namespace WorldBuilder.Core.Components
                     m_VideoPlayer.clip = null;
                     m_VideoPlayer.url = obj as string;
                     m_VideoPlayer.source = VideoSource.Url;
-                    m_VideoUrl = new Uri(obj as string).ToString();
+                    m_VideoUrl = Uri.TryCreate(obj as string, UriKind.Absolute, out Uri uri) ? uri.ToString() : obj as string;
                 }
             }
             else
@@ -207,7 +207,7 @@ namespace WorldBuilder.Core.Components
                 m_VideoPlayer.Play();
             }
 
-            m_VideoUrl = new Uri(url).ToString();
+            m_VideoUrl = Uri.TryCreate(url, UriKind.Absolute, out Uri uri) ? uri.ToString() : url;
             if (m_InitialAdjustScreenCoroutine == null)
             {
                 m_InitialAdjustScreenCoroutine = StartCoroutine(InitialAdjustScreenCoroutine());

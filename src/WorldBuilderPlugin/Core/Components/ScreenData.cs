@@ -168,6 +168,7 @@ namespace WorldBuilder.Core.Components
             m_MeshFilter = AddOrGetComponent<MeshFilter>();
             m_MeshRenderer = AddOrGetComponent<MeshRenderer>();
 
+            Destroy(m_MeshRenderer.material);
             m_MeshRenderer.material = new Material(Shader.Find(SHADER_NAME));
 
             ChangeHasShadow(m_HasShadow);
