@@ -88,9 +88,9 @@ namespace WorldBuilder.Core.Components
             int index = m_ExposedChildPaths.IndexOf(path);
             if (index >= 0)
             {
+                m_ExposedChildPaths.RemoveAt(index);
                 m_ExposedChildGuids.RemoveAt(index);
             }
-            m_ExposedChildPaths.Remove(path);
         }
 
         public void ClearExposedChildPaths()
@@ -134,21 +134,16 @@ namespace WorldBuilder.Core.Components
 
         private void EnsureObjectIdentifierDataOnExposedChild(List<int> path, string guid)
         {
-            var gameObject = GetChildByPath(path);
-            if (gameObject != null)
+            var identifier = GetChildObjectIdentifierDataByPath(path);
+            if (identifier != null)
             {
-                var identifier = gameObject.GetComponent<ObjectIdentifierData>();
-                if (identifier == null)
+                if (identifier.GetComponent<VisibilityData>() == null)
                 {
-                    identifier = gameObject.AddComponent<ObjectIdentifierData>();
+                    identifier.gameObject.AddComponent<VisibilityData>();
                 }
-                if (gameObject.GetComponent<VisibilityData>() == null)
+                if (identifier.GetComponent<TransformData>() == null)
                 {
-                    gameObject.AddComponent<VisibilityData>();
-                }
-                if (gameObject.GetComponent<TransformData>() == null)
-                {
-                    gameObject.AddComponent<TransformData>();
+                    identifier.gameObject.AddComponent<TransformData>();
                 }
 
                 identifier.SetGuidAndParentAndRegister(m_Guid.ToString(), guid);
