@@ -211,8 +211,8 @@ namespace WorldBuilder.Tests
             XRGrabInteractable grab = grabbable.GetComponent<XRGrabInteractable>();
             Assert.NotNull(grabbable.GetComponent<Rigidbody>());
             Assert.All(grabbable.GetComponentsInChildren<MeshCollider>(), c => Assert.True(c.convex));
-            Assert.All(grabbable.GetComponentsInChildren<Transform>(), t => Assert.Equal(28, t.gameObject.layer));
-            Assert.Equal((1 << 28, true, true, true, true, true), (grab.interactionLayers.value, grab.useDynamicAttach, grab.matchAttachPosition,
+            Assert.All(grabbable.GetComponentsInChildren<Transform>(), t => Assert.Equal(DataComponentBase.INTERACTABLE_LAYER, t.gameObject.layer));
+            Assert.Equal((1 << DataComponentBase.INTERACTABLE_LAYER, true, true, true, true, true), (grab.interactionLayers.value, grab.useDynamicAttach, grab.matchAttachPosition,
                 grab.matchAttachRotation, grab.snapToColliderVolume, grab.reinitializeDynamicAttachEverySingleGrab));
 
             VisualObjectData ghost = Visual("Ghost", true);
@@ -220,7 +220,7 @@ namespace WorldBuilder.Tests
             Assert.Null(ghost.GetComponent<MeshCollider>());
 
             VisualObjectData solid = Visual("Solid", true);
-            Assert.Equal((31, 1 << 31), (solid.gameObject.layer, solid.GetComponent<TeleportationArea>().interactionLayers.value));
+            Assert.Equal((DataComponentBase.TELEPORT_LAYER, 1 << DataComponentBase.TELEPORT_LAYER), (solid.gameObject.layer, solid.GetComponent<TeleportationArea>().interactionLayers.value));
         }
 
         [Fact]

@@ -146,10 +146,10 @@ namespace WorldBuilder.Core.Components
                         }
                     }
 
-                    SetLayerWithChildren(transform, 28);
+                    SetLayerWithChildren(transform, INTERACTABLE_LAYER);
 
                     XRGrabInteractable grabInteractable = this.AddOrGetComponent<XRGrabInteractable>();
-                    grabInteractable.interactionLayers = 1 << 28;
+                    grabInteractable.interactionLayers = 1 << INTERACTABLE_LAYER;
                     grabInteractable.useDynamicAttach = true;
                     grabInteractable.matchAttachPosition = true;
                     grabInteractable.matchAttachRotation = true;
@@ -159,9 +159,9 @@ namespace WorldBuilder.Core.Components
                     break;
 
                 default:
-                    SetLayerWithChildren(transform, 31);
+                    SetLayerWithChildren(transform, TELEPORT_LAYER);
                     TeleportationArea teleportationArea = this.AddOrGetComponent<TeleportationArea>();
-                    teleportationArea.interactionLayers = 1 << 31;
+                    teleportationArea.interactionLayers = 1 << TELEPORT_LAYER;
                     break;
             }
         }
