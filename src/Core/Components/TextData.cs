@@ -134,10 +134,9 @@ namespace WorldBuilder.Core.Components
                 {
                     if (text == possibleLanguages[j].ToLower())
                     {
-                        int index = i;
                         Language language = new Language
                         {
-                            Index = index,
+                            Index = i,
                             Key = text
                         };
                         

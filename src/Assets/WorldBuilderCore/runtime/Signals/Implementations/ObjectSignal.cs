@@ -20,10 +20,8 @@ namespace WorldBuilder.Signals
 		
 		public ObjectSignal()
 		{
-			Guid id = Guid.Empty;
-			m_Value = id.ToString();
-			id = Guid.Empty;
-			m_DefaultValue = id.ToString();
+			m_Value = Guid.Empty.ToString();
+			m_DefaultValue = Guid.Empty.ToString();
 		}
 		public override SignalTypes SignalType => SignalTypes.Object;
 
