@@ -137,14 +137,8 @@ namespace WorldBuilder.Core.Components
             var identifier = GetChildObjectIdentifierDataByPath(path);
             if (identifier != null)
             {
-                if (identifier.GetComponent<VisibilityData>() == null)
-                {
-                    identifier.gameObject.AddComponent<VisibilityData>();
-                }
-                if (identifier.GetComponent<TransformData>() == null)
-                {
-                    identifier.gameObject.AddComponent<TransformData>();
-                }
+                identifier.AddOrGetComponent<VisibilityData>();
+                identifier.AddOrGetComponent<TransformData>();
 
                 identifier.SetGuidAndParentAndRegister(m_Guid.ToString(), guid);
             }
